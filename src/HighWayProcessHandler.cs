@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using SuperMap.RealEstate.HighWay.Storage.Interface.View;
-using SuperMap.RealEstate.WorkFlow.Instance.Interface.View;
 using SuperMap.RealEstate.HighWay.Running.Business;
 using SuperMap.RealEstate.HighWay.Storage.Business;
 using SuperMap.RealEstate.WorkFlow.Instance.Business;
-using SuperMap.RealEstate.WorkFlow.Interface;
 using SuperMap.RealEstate.HighWay.Plugins.Cloud;
 using HIGHWAYPROINST = SuperMap.RealEstate.HighWay.Running.Business.HIGHWAYPROINST;
 using COMMODITY = SuperMap.RealEstate.HighWay.Running.Business.COMMODITY;

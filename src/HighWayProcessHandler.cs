@@ -283,11 +283,11 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
             if (_HIGHWAYPROINST2.Dept_ID.ToString() == ServerPart)
             {
                 // An empty ProvinceCode means the home province, whose key comes from
-                // configuration.
+                // configuration; otherwise the suffix without its leading "_" is the code.
                 if (string.IsNullOrWhiteSpace(ProvinceCode))
                     SuperMap.RealEstate.ExchangeData.Business.DOWNLOADUPDATE.UpdateDataVersion(WorkFlowProInst.Transaction, _PROVINCE_CODE, "T_COMMODITYEX_UNIT", DateTime.Now);
                 else
-                    SuperMap.RealEstate.ExchangeData.Business.DOWNLOADUPDATE.UpdateDataVersion(WorkFlowProInst.Transaction, ProvinceCode, "T_COMMODITYEX_UNIT", DateTime.Now);
+                    SuperMap.RealEstate.ExchangeData.Business.DOWNLOADUPDATE.UpdateDataVersion(WorkFlowProInst.Transaction, ProvinceCode.Substring(1), "T_COMMODITYEX_UNIT", DateTime.Now);
             }
             else
             {

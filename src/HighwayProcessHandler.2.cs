@@ -355,15 +355,15 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
             //更新下级服务器端数据版本
             if (_HIGHWAYPROINST_NEW.Dept_ID.ToString() == _SERVERPART_ID)
             {
-                // An empty suffix means the configured province. A non-empty suffix still starts
-                // with "_", and that is the code passed here.
+                // An empty suffix means the configured province. A non-empty suffix starts with
+                // "_", which is dropped to pass the province code.
                 if (string.IsNullOrWhiteSpace(_REGION_CODE))
                 {
                     SuperMap.RealEstate.ExchangeData.Business.DOWNLOADUPDATE.UpdateDataVersion(WorkFlowProInst.Transaction, this._PROVINCE_CODE, "T_COMMODITYEX_UNIT", DateTime.Now);
                 }
                 else
                 {
-                    SuperMap.RealEstate.ExchangeData.Business.DOWNLOADUPDATE.UpdateDataVersion(WorkFlowProInst.Transaction, _REGION_CODE, "T_COMMODITYEX_UNIT", DateTime.Now);
+                    SuperMap.RealEstate.ExchangeData.Business.DOWNLOADUPDATE.UpdateDataVersion(WorkFlowProInst.Transaction, _REGION_CODE.Substring(1), "T_COMMODITYEX_UNIT", DateTime.Now);
                 }
             }
             else

@@ -67,6 +67,16 @@ namespace Tests
         }
 
         /// <summary>
+        /// A stored commodity, in T_COMMODITY or the table of the suffix.
+        /// </summary>
+        protected void AddStored(int COMMODITY_ID, int SERVERPART_ID, int BUSINESSTYPE, string COMMODITY_BARCODE, string COMMODITY_SYMBOL, int COMMODITY_STATE = 1, string TableSuffix = "")
+        {
+            Sql(string.Format(@"INSERT INTO HIGHWAY_STORAGE.T_COMMODITY{6} (COMMODITY_ID, SERVERPART_ID, PROVINCE_CODE, BUSINESSTYPE, COMMODITY_BARCODE, COMMODITY_NAME, COMMODITY_SYMBOL, COMMODITY_STATE)
+                SELECT {0}, {1}, PROVINCE_CODE, {2}, '{3}', 'stored', '{4}', {5} FROM HIGHWAY_STORAGE.T_SERVERPART WHERE SERVERPART_ID = {1}",
+                COMMODITY_ID, SERVERPART_ID, BUSINESSTYPE, COMMODITY_BARCODE, COMMODITY_SYMBOL, COMMODITY_STATE, TableSuffix));
+        }
+
+        /// <summary>
         /// Loads the working instance by id, null where there is none, and calls the handler's method.
         /// </summary>
         protected bool Run(string HandlerName, string MethodName, int HIGHWAYPROINST_ID, out string ErrorString)

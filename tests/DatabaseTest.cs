@@ -7,12 +7,15 @@ using Npgsql;
 using SuperMap.RealEstate.HighWay.Running.Business;
 using SuperMap.RealEstate.WorkFlow.Instance.Business;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
-    /// Runs each test in a transaction that is rolled back, on rows of its own, and calls the handlers
-    /// as the workflow host does. Province 1 (code 33) is the configured one, province 2 (code 32) has
-    /// its own table T_COMMODITY_32; service areas 40 and 50 are their quality inspection departments.
+    /// Runs each test in a transaction that is rolled back, on emptied tables and rows of its own, and
+    /// calls the handlers as the workflow host does. Province 1 (code 33) is the configured one,
+    /// province 2 (code 32) has its own table T_COMMODITY_32; service areas 40 and 50 are their
+    /// quality inspection departments.
     /// </summary>
     public abstract class DatabaseTest : IDisposable
     {
@@ -24,6 +27,8 @@ namespace Tests
         {
             Connection.Open();
             Transaction = Connection.BeginTransaction();
+            Sql("DROP TABLE IF EXISTS HIGHWAY_STORAGE.T_COMMODITY_32");
+            Sql("TRUNCATE " + Scalar("SELECT string_agg(schemaname || '.' || tablename, ',') FROM pg_tables WHERE tableowner = CURRENT_USER"));
             Sql(@"INSERT INTO HIGHWAY_STORAGE.T_PROVINCE VALUES (1, '33'), (2, '32');
                 INSERT INTO HIGHWAY_STORAGE.T_SERVERPART VALUES (10, 'SP10', 'A', 1, 1000), (11, 'SP11', 'B', 1, 1000),
                     (40, 'QC33', 'C', 1, 4000), (20, 'SP20', 'D', 2, 1000), (50, 'QC32', 'E', 2, 4000);

@@ -45,6 +45,11 @@ namespace SuperMap.RealEstate.Data
             get { return GetType().Name + "_ID"; }
         }
 
+        Dictionary<string, object> KeyParameter
+        {
+            get { return new Dictionary<string, object> { { KeyName, GetType().GetProperty(KeyName).GetValue(this) } }; }
+        }
+
         IEnumerable<PropertyInfo> Columns
         {
             get { return GetType().GetProperties().Where(_PropertyInfo => _PropertyInfo.DeclaringType != typeof(BusinessObject)); }
@@ -65,8 +70,7 @@ namespace SuperMap.RealEstate.Data
 
         public bool Select(string TableSuffix = "")
         {
-            Dictionary<string, object> _Parameters = new Dictionary<string, object> { { KeyName, GetType().GetProperty(KeyName).GetValue(this) } };
-            return Load(Query("SELECT * FROM " + TableName + TableSuffix + " WHERE " + KeyName + " = :" + KeyName, _Parameters));
+            return Load(Query("SELECT * FROM " + TableName + TableSuffix + " WHERE " + KeyName + " = :" + KeyName, KeyParameter));
         }
 
         public void AddSearchParameter(string ColumnName, object Value)
@@ -98,8 +102,7 @@ namespace SuperMap.RealEstate.Data
 
         public void Delete(string TableSuffix = "")
         {
-            Dictionary<string, object> _Parameters = new Dictionary<string, object> { { KeyName, GetType().GetProperty(KeyName).GetValue(this) } };
-            CreateCommand("DELETE FROM " + TableName + TableSuffix + " WHERE " + KeyName + " = :" + KeyName, _Parameters).ExecuteNonQuery();
+            CreateCommand("DELETE FROM " + TableName + TableSuffix + " WHERE " + KeyName + " = :" + KeyName, KeyParameter).ExecuteNonQuery();
         }
         #endregion
 
@@ -153,14 +156,19 @@ namespace SuperMap.RealEstate.Data
         /// </summary>
         public DataTable ExecuteDataTable(string Sql)
         {
-            CreateCommand("ALTER SESSION SET CURRENT_SCHEMA = " + SchemaName, null).ExecuteNonQuery();
+            UseOwnSchema();
             return Query(Sql, null);
         }
 
         public int ExecuteNonQuery(string Sql)
         {
-            CreateCommand("ALTER SESSION SET CURRENT_SCHEMA = " + SchemaName, null).ExecuteNonQuery();
+            UseOwnSchema();
             return CreateCommand(Sql, null).ExecuteNonQuery();
+        }
+
+        void UseOwnSchema()
+        {
+            CreateCommand("ALTER SESSION SET CURRENT_SCHEMA = " + SchemaName, null).ExecuteNonQuery();
         }
 
         DataTable Query(string Sql, Dictionary<string, object> Parameters)

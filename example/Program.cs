@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Data.Common;
 using System.IO;
 using System.Web;
 using System.Web.Hosting;
@@ -12,7 +13,7 @@ namespace Example
     /// <summary>
     /// Does the workflow host's part: Example &lt;handler class&gt; &lt;EndProcess|PutInStorage|DeleteProcess&gt; &lt;HIGHWAYPROINST_ID&gt;
     /// </summary>
-    class Program
+    public class Program
     {
         static int Main(string[] args)
         {
@@ -20,28 +21,38 @@ namespace Example
             {
                 _Connection.Open();
                 NpgsqlTransaction _Transaction = _Connection.BeginTransaction();
-                HIGHWAYPROINST _HIGHWAYPROINST = new HIGHWAYPROINST(_Transaction);
-                _HIGHWAYPROINST.HIGHWAYPROINST_ID = int.Parse(args[2]);
-                if (!_HIGHWAYPROINST.Select())
-                    _HIGHWAYPROINST = null;
-                ProInst WorkFlowProInst = new ProInst(_Transaction);
-
-                // The current folder is the application root, as a web host would have it.
-                AppDomain.CurrentDomain.SetData(".appPath", Directory.GetCurrentDirectory() + "/");
-                AppDomain.CurrentDomain.SetData(".appVPath", "/");
-                HttpContext.Current = new HttpContext(new SimpleWorkerRequest("", "", TextWriter.Null));
-
-                Type _HandlerType = typeof(ProInst).Assembly.GetType("SuperMap.RealEstate.HighWay.Plugins.Cloud." + args[0], true);
-                object _Handler = Activator.CreateInstance(_HandlerType, _HIGHWAYPROINST);
-                object[] _Arguments = { WorkFlowProInst, null };
-                bool _Result = (bool)_HandlerType.GetMethod(args[1]).Invoke(_Handler, _Arguments);
+                string ErrorString;
+                bool _Result = Run(_Transaction, args[0], args[1], int.Parse(args[2]), Directory.GetCurrentDirectory(), out ErrorString);
                 if (_Result)
                     _Transaction.Commit();
                 else
                     _Transaction.Rollback();
-                Console.WriteLine(_Result + " " + _Arguments[1]);
+                Console.WriteLine(_Result + " " + ErrorString);
                 return _Result ? 0 : 1;
             }
+        }
+
+        /// <summary>
+        /// Loads the working instance by id, null where there is none, and calls the handler's job on
+        /// the same transaction, with AppRoot as the application root, as a web host would have it.
+        /// </summary>
+        public static bool Run(DbTransaction Transaction, string HandlerName, string MethodName, int HIGHWAYPROINST_ID, string AppRoot, out string ErrorString)
+        {
+            HIGHWAYPROINST _HIGHWAYPROINST = new HIGHWAYPROINST(Transaction);
+            _HIGHWAYPROINST.HIGHWAYPROINST_ID = HIGHWAYPROINST_ID;
+            if (!_HIGHWAYPROINST.Select())
+                _HIGHWAYPROINST = null;
+            ProInst WorkFlowProInst = new ProInst(Transaction);
+
+            AppDomain.CurrentDomain.SetData(".appPath", AppRoot + "/");
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("", "", TextWriter.Null));
+
+            Type _HandlerType = typeof(ProInst).Assembly.GetType("SuperMap.RealEstate.HighWay.Plugins.Cloud." + HandlerName, true);
+            object[] _Arguments = { WorkFlowProInst, null };
+            bool _Result = (bool)_HandlerType.GetMethod(MethodName).Invoke(Activator.CreateInstance(_HandlerType, _HIGHWAYPROINST), _Arguments);
+            ErrorString = (string)_Arguments[1];
+            return _Result;
         }
     }
 }

@@ -1,11 +1,7 @@
 using System;
 using System.Configuration;
 using System.IO;
-using System.Web;
-using System.Web.Hosting;
 using Npgsql;
-using SuperMap.RealEstate.HighWay.Running.Business;
-using SuperMap.RealEstate.WorkFlow.Instance.Business;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -13,7 +9,7 @@ namespace Tests
 {
     /// <summary>
     /// Runs each test in a transaction that is rolled back, on emptied tables and rows of its own, and
-    /// calls the handlers as the workflow host does. Province 1 (code 33) is the configured one,
+    /// calls the handlers through the example host. Province 1 (code 33) is the configured one,
     /// province 2 (code 32) has its own table T_COMMODITY_32; service areas 40 and 50 are their
     /// quality inspection departments.
     /// </summary>
@@ -82,22 +78,11 @@ namespace Tests
         }
 
         /// <summary>
-        /// Loads the working instance by id, null where there is none, and calls the handler's method.
+        /// Calls the handler's job through the example host, on this test's transaction.
         /// </summary>
         protected bool Run(string HandlerName, string MethodName, int HIGHWAYPROINST_ID, out string ErrorString)
         {
-            HIGHWAYPROINST _HIGHWAYPROINST = new HIGHWAYPROINST(Transaction);
-            _HIGHWAYPROINST.HIGHWAYPROINST_ID = HIGHWAYPROINST_ID;
-            if (!_HIGHWAYPROINST.Select())
-                _HIGHWAYPROINST = null;
-            AppDomain.CurrentDomain.SetData(".appPath", AppRoot + "/");
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("", "", TextWriter.Null));
-            Type _HandlerType = typeof(ProInst).Assembly.GetType("SuperMap.RealEstate.HighWay.Plugins.Cloud." + HandlerName, true);
-            object[] _Arguments = { new ProInst(Transaction), null };
-            bool _Result = (bool)_HandlerType.GetMethod(MethodName).Invoke(Activator.CreateInstance(_HandlerType, _HIGHWAYPROINST), _Arguments);
-            ErrorString = (string)_Arguments[1];
-            return _Result;
+            return Example.Program.Run(Transaction, HandlerName, MethodName, HIGHWAYPROINST_ID, AppRoot, out ErrorString);
         }
     }
 }

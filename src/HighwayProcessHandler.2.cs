@@ -119,12 +119,12 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
                         _REGION_CODE = "_" + _REGION_CODE;
                     }
 
-                    // This finds the service area in the same province with STATISTIC_TYPE 4000.
+                    // This finds the service area in the same province whose STATISTIC_TYPE is 质检部门.
                     // Its id decides the symbol prefix, the duplicate-barcode branch, and which
                     // download version is bumped.
                     SuperMap.RealEstate.HighWay.Storage.Business.SERVERPART _SERVERPART_REGION = new SuperMap.RealEstate.HighWay.Storage.Business.SERVERPART(this._HIGHWAYPROINST);
                     _SERVERPART_REGION.AddSearchParameter("PROVINCE_CODE", _SERVERPART.PROVINCE_CODE);
-                    _SERVERPART_REGION.AddSearchParameter("STATISTIC_TYPE", 4000);
+                    _SERVERPART_REGION.AddSearchParameter("STATISTIC_TYPE", SuperMap.RealEstate.Data.STATISTICTYPE.质检部门);
                     if (_SERVERPART_REGION.Search())
                     {
                         _SERVERPART_ID = _SERVERPART_REGION.SERVERPART_ID.ToString();

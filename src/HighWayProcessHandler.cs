@@ -210,15 +210,12 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
                             _COMMODITY.COMMODITY_STATE = 2;
                     }
 
-                    // This reuses the same object as _COMMODITY2 rather than a new one; the count
-                    // query above must have finished with it before the copy.
-                    Storage.Business.COMMODITY _COMMODITY3 = _COMMODITY2;
-                    _COMMODITY3.CopyFrom(_COMMODITY, true);
-                    _COMMODITY3.Insert(ProvinceCode);
+                    _COMMODITY2.CopyFrom(_COMMODITY, true);
+                    _COMMODITY2.Insert(ProvinceCode);
 
                     //推送至物流系统
                     Storage.Business.COMMODITYTYPE _COMMODITYTYPE = new Storage.Business.COMMODITYTYPE(_HIGHWAYPROINST);
-                    _COMMODITYTYPE.AddSearchParameter("COMMODITYTYPE_ID", _COMMODITY3.COMMODITY_TYPE);
+                    _COMMODITYTYPE.AddSearchParameter("COMMODITYTYPE_ID", _COMMODITY2.COMMODITY_TYPE);
                     if (_COMMODITYTYPE.Search())
                     {
                         // Only types whose code starts with "51" are queued for the logistics
@@ -228,18 +225,18 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
                         {
                             //查询 推送表中是否有数据
                             SuperMap.RealEstate.SendRec.Storage.Business.OUTCOMMODITY _OUTCOMMODITY = new SendRec.Storage.Business.OUTCOMMODITY(_HIGHWAYPROINST);
-                            _OUTCOMMODITY.AddSearchParameter("SERVERPART_ID", _COMMODITY3.SERVERPART_ID);
-                            _OUTCOMMODITY.AddSearchParameter("COMMODITY_ID", _COMMODITY3.COMMODITY_ID);
+                            _OUTCOMMODITY.AddSearchParameter("SERVERPART_ID", _COMMODITY2.SERVERPART_ID);
+                            _OUTCOMMODITY.AddSearchParameter("COMMODITY_ID", _COMMODITY2.COMMODITY_ID);
                             if (!_OUTCOMMODITY.Search())
                             {
                                 _OUTCOMMODITY.ResetProperty();
-                                _OUTCOMMODITY.SERVERPART_ID = _COMMODITY3.SERVERPART_ID;
-                                _OUTCOMMODITY.COMMODITY_BARCODE = _COMMODITY3.COMMODITY_BARCODE;
-                                _OUTCOMMODITY.COMMODITY_NAME = _COMMODITY3.COMMODITY_NAME;
+                                _OUTCOMMODITY.SERVERPART_ID = _COMMODITY2.SERVERPART_ID;
+                                _OUTCOMMODITY.COMMODITY_BARCODE = _COMMODITY2.COMMODITY_BARCODE;
+                                _OUTCOMMODITY.COMMODITY_NAME = _COMMODITY2.COMMODITY_NAME;
                                 // The type name, not its id, goes into COMMODITYTYPE_ID.
                                 _OUTCOMMODITY.COMMODITYTYPE_ID = _COMMODITYTYPE.COMMODITYTYPE_NAME;
-                                _OUTCOMMODITY.COMMODITY_CODE = _COMMODITY3.COMMODITY_CODE;
-                                _OUTCOMMODITY.COMMODITY_ID = _COMMODITY3.COMMODITY_ID;
+                                _OUTCOMMODITY.COMMODITY_CODE = _COMMODITY2.COMMODITY_CODE;
+                                _OUTCOMMODITY.COMMODITY_ID = _COMMODITY2.COMMODITY_ID;
                                 _OUTCOMMODITY.Insert();
                             }
                         }

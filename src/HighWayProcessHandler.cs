@@ -221,7 +221,7 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
                         // Only types whose code starts with "51" are queued for the logistics
                         // system, and only once per service area and commodity id, so refiling
                         // does not duplicate the queue entry.
-                        if (_COMMODITYTYPE.COMMODITYTYPE_CODE.ToString().StartsWith("51")) //是食品的
+                        if (_COMMODITYTYPE.COMMODITYTYPE_CODE.StartsWith("51")) //是食品的
                         {
                             //查询 推送表中是否有数据
                             SuperMap.RealEstate.SendRec.Storage.Business.OUTCOMMODITY _OUTCOMMODITY = new SendRec.Storage.Business.OUTCOMMODITY(_HIGHWAYPROINST);

@@ -268,7 +268,7 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
                             // Only commodity types whose code starts with "51" get an OUTCOMMODITY
                             // row. It is added at most once per service area and commodity; an
                             // existing row is not refreshed.
-                            if (_COMMODITYTYPE.COMMODITYTYPE_CODE.ToString().StartsWith("51"))
+                            if (_COMMODITYTYPE.COMMODITYTYPE_CODE.StartsWith("51"))
                             {
                                 SuperMap.RealEstate.SendRec.Storage.Business.OUTCOMMODITY _OUTCOMMODITY = new SuperMap.RealEstate.SendRec.Storage.Business.OUTCOMMODITY(this._HIGHWAYPROINST);
                                 _OUTCOMMODITY.AddSearchParameter("SERVERPART_ID", _COMMODITY_NOW.SERVERPART_ID);
@@ -298,7 +298,7 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
                         _COMMODITYTYPE.AddSearchParameter("COMMODITYTYPE_ID", _COMMODITY_NOW.COMMODITY_TYPE);
                         if (_COMMODITYTYPE.Search())
                         {
-                            if (_COMMODITYTYPE.COMMODITYTYPE_CODE.ToString().StartsWith("51"))
+                            if (_COMMODITYTYPE.COMMODITYTYPE_CODE.StartsWith("51"))
                             {
                                 SuperMap.RealEstate.SendRec.Storage.Business.OUTCOMMODITY _OUTCOMMODITY = new SuperMap.RealEstate.SendRec.Storage.Business.OUTCOMMODITY(this._HIGHWAYPROINST);
                                 _OUTCOMMODITY.AddSearchParameter("SERVERPART_ID", _COMMODITY_NOW.SERVERPART_ID);

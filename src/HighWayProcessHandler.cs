@@ -3,7 +3,6 @@ using System.Linq;
 using SuperMap.RealEstate.HighWay.Running.Business;
 using SuperMap.RealEstate.HighWay.Storage.Business;
 using SuperMap.RealEstate.WorkFlow.Instance.Business;
-using SuperMap.RealEstate.HighWay.Plugins.Cloud;
 using HIGHWAYPROINST = SuperMap.RealEstate.HighWay.Running.Business.HIGHWAYPROINST;
 using COMMODITY = SuperMap.RealEstate.HighWay.Running.Business.COMMODITY;
 using MODIFYFROMSTORAGE = SuperMap.RealEstate.HighWay.Running.Business.MODIFYFROMSTORAGE;

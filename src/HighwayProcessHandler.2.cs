@@ -119,7 +119,7 @@ namespace SuperMap.RealEstate.HighWay.Plugins.Cloud
                         _REGION_CODE = "_" + _REGION_CODE;
                     }
 
-                    // This finds the service area in the same province whose STATISTIC_TYPE is 质检部门.
+                    // This finds the service area in the same province with STATISTIC_TYPE 质检部门.
                     // Its id decides the symbol prefix, the duplicate-barcode branch, and which
                     // download version is bumped.
                     SuperMap.RealEstate.HighWay.Storage.Business.SERVERPART _SERVERPART_REGION = new SuperMap.RealEstate.HighWay.Storage.Business.SERVERPART(this._HIGHWAYPROINST);
